@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using DearFTP.Configurations;
+
+namespace DearFTP
+{
+    class Logger
+    {
+        public bool WriteToFile { get; private set; }
+        public string FilePath { get; private set; }
+
+        public Logger(Configuration configuration)
+        {
+            WriteToFile = configuration.Server.LogFileEnabled;
+            FilePath = configuration.Server.LogFilePath;
+        }
+
+        public void Log(string message)
+        {
+            if (WriteToFile)
+            {
+                LogToFile(message);
+            }
+
+            Console.WriteLine(message);
+        }
+
+        public void Log()
+        {
+            if (WriteToFile)
+            {
+                LogToFile("");
+            }
+
+            Console.WriteLine();
+        }
+
+        public void LogError(string error, string description)
+        {
+            if (WriteToFile)
+            {
+                LogToFile("[Error] " + error + ": " + description);
+            }
+
+            Console.Error.WriteLine("[Error] " + error + ": " + description);
+        }
+
+        private void LogToFile(string content)
+        {
+            File.AppendAllText(FilePath, content + "\n");
+        }
+    }
+}

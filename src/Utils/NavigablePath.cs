@@ -1,0 +1,253 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DearFTP.Configurations;
+
+namespace DearFTP.Utils
+{
+    class NavigablePath
+    {
+        public Share[] Shares { get; }
+        public Share CurrentShare { get; set; }
+        public string CurrentDirectory { get; private set; }
+
+        private Stack<string> _path;
+
+        public NavigablePath(Share[] shares)
+        {
+            Shares = shares;
+            CurrentDirectory = "/";
+
+            _path = new Stack<string>();
+        }
+
+        public NavigablePath(NavigablePath navigablePath)
+        {
+            Shares = navigablePath.Shares;
+            CurrentShare = navigablePath.CurrentShare;
+            CurrentDirectory = navigablePath.CurrentDirectory;
+
+            _path = new Stack<string>(navigablePath._path.Reverse());
+        }
+
+        public string GetFilePath(string fileName)
+        {
+            var result = Path.Combine(GetRealPath(), fileName);
+            if (File.Exists(result))
+            {
+                return result;
+            }
+
+            return null;
+        }
+
+        public string GetFilePath(string path, string fileName)
+        {
+            var realPath = new NavigablePath(this);
+
+            if (realPath.NavigateTo(path))
+            {
+                return realPath.GetFilePath(fileName);
+            }
+            return null;
+        }
+
+        public string GetDirectoryPath(string directoryName)
+        {
+            var result = Path.Combine(GetRealPath(), directoryName);
+            if (Directory.Exists(result))
+            {
+                return result;
+            }
+
+            return null;
+        }
+
+        public string GetDirectoryPath(string path, string directoryName)
+        {
+            var realPath = new NavigablePath(this);
+
+            if (realPath.NavigateTo(path))
+            {
+                return realPath.GetDirectoryPath(directoryName);
+            }
+            return null;
+        }
+
+        public (NavigablePath Path, string FilePath, bool IsDirectory) GetSystemFilePath(string path)
+        {
+            var realPath = new NavigablePath(this);
+            var fullPath = path.Split('/');
+
+            if (fullPath.Length > 1)
+            {
+                var pathDirectories = string.Join('/', fullPath.SkipLast(1));
+                realPath.NavigateTo(pathDirectories);
+            }
+
+            var fileName = fullPath.Last();
+
+            if (realPath._path.Count < 1)
+            {
+                return (realPath, null, false);
+            }
+
+            var directory = realPath.GetDirectoryPath(fileName);
+            if (directory != null)
+            {
+                return (realPath, directory, true);
+            }
+
+            var file = realPath.GetFilePath(fileName);
+            if (file != null)
+            {
+                return (realPath, file, false);
+            }
+
+            return (null, null, false);
+        }
+
+        public (NavigablePath Path, string FilePath) GetNewSystemFilePath(string path)
+        {
+            var realPath = new NavigablePath(this);
+            var fullPath = path.Split('/');
+
+            if (fullPath.Length > 1)
+            {
+                var pathDirectories = string.Join('/', fullPath.SkipLast(1));
+                if (!realPath.NavigateTo(pathDirectories))
+                {
+                    return (null, null);
+                }
+            }
+
+            var fileName = fullPath.Last();
+
+            if (realPath._path.Count < 1)
+            {
+                return (realPath, null);
+            }
+
+            return (realPath, Path.Combine(realPath.GetRealPath(), fileName));
+        }
+
+        public IEnumerable<string> GetDirectories()
+        {
+            if (_path.Count < 1)
+            {
+                return Shares.Select(x => x.Path);
+            }
+
+            return Directory.EnumerateDirectories(GetRealPath());
+        }
+
+        public IEnumerable<string> GetDirectories(string path)
+        {
+            var realPath = new NavigablePath(this);
+
+            if (realPath.NavigateTo(path))
+            {
+                return realPath.GetDirectories();
+            }
+
+            return Enumerable.Empty<string>();
+        }
+
+        public IEnumerable<string> GetFiles()
+        {
+            if (_path.Count < 1)
+            {
+                return Enumerable.Empty<string>();
+            }
+
+            return Directory.EnumerateFiles(GetRealPath());
+        }
+
+        public IEnumerable<string> GetFiles(string path)
+        {
+            var realPath = new NavigablePath(this);
+            if (realPath.NavigateTo(path))
+            {
+                return realPath.GetFiles();
+            }
+
+            return Enumerable.Empty<string>();
+        }
+
+        public bool NavigateTo(string path)
+        {
+            var backup = new Stack<string>(_path.Reverse());
+            var paths = new Queue<string>(path.Split('/'));
+            if (path.StartsWith("/"))
+            {
+                paths.Dequeue();
+                _path.Clear();
+            }
+            if(NavigateTo(paths))
+            {
+                CurrentDirectory = "/" + string.Join('/', _path.Reverse());
+
+                return true;
+            }
+            _path = backup;
+
+            return false;
+        }
+
+        private bool NavigateTo(Queue<string> paths)
+        {
+            // end
+            if (!paths.TryDequeue(out var directory))
+            {
+                return true;
+            }
+
+            // '.' "directory"
+            if (directory == "." || directory == "")
+            {
+                return NavigateTo(paths);
+            }
+
+            // '..' directory
+            if (directory == "..")
+            {
+                _path.TryPop(out _);
+
+                if (_path.Count == 0)
+                {
+                    CurrentShare = null;
+                }
+
+                return NavigateTo(paths);
+            }
+
+            // normal directory
+            var contains = GetDirectories().Select(x => Path.GetFileName(x)).Contains(directory);
+            if (contains)
+            {
+                if (_path.Count == 0)
+                {
+                    CurrentShare = Shares.First(x => x.Name == directory);
+                }
+
+                _path.Push(directory);
+
+                return NavigateTo(paths);
+            }
+
+            return false;
+        }
+
+        private string GetRealPath()
+        {
+            if (_path.Count < 1)
+            {
+                return null;
+            }
+
+            return Path.Combine(_path.Reverse().Skip(1)
+                .Prepend(CurrentShare.Path)
+                .ToArray());
+        }
+    }
+}
