@@ -209,6 +209,7 @@ namespace DearFTP.Tests
 
             ftp.Send("CWD /docs");
             Assert.StartsWith("550", ftp.Send("MKD new"));
+            Assert.Equal("550 Invalid destination path.", ftp.Send("MKD /nosuch/x"));
             Assert.StartsWith("550", ftp.Send("DELE a.txt"));
             Assert.StartsWith("550", ftp.Send("XRMD keep"));
             Assert.StartsWith("550", ftp.Send("RNFR a.txt"));
@@ -223,6 +224,9 @@ namespace DearFTP.Tests
             Assert.Equal("213 10000", ftp.Send("SIZE /music/song.bin"));
             Assert.StartsWith("501", ftp.Send("SIZE"));
             Assert.StartsWith("550", ftp.Send("SIZE /music/nosuch"));
+            // "/song.bin" is looked up at the root, which holds only shares.
+            ftp.Send("CWD /music");
+            Assert.StartsWith("550", ftp.Send("SIZE /song.bin"));
 
             var stamp = At("music/stamp.txt");
             File.WriteAllText(stamp, "stamp");

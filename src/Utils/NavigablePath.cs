@@ -81,7 +81,7 @@ namespace DearFTP.Utils
 
             if (fullPath.Length > 1)
             {
-                var pathDirectories = string.Join('/', fullPath.SkipLast(1));
+                var pathDirectories = string.Join('/', fullPath.SkipLast(1)) + "/";
                 realPath.NavigateTo(pathDirectories);
             }
 
@@ -114,7 +114,7 @@ namespace DearFTP.Utils
 
             if (fullPath.Length > 1)
             {
-                var pathDirectories = string.Join('/', fullPath.SkipLast(1));
+                var pathDirectories = string.Join('/', fullPath.SkipLast(1)) + "/";
                 if (!realPath.NavigateTo(pathDirectories))
                 {
                     return (null, null);

@@ -21,7 +21,7 @@ namespace DearFTP.Connection.Commands
             var (navigablePath, path) = session.NavigablePath.GetNewSystemFilePath(argument);
 
             // The top level holds only shares, which can't be created by clients.
-            if (navigablePath.CurrentDirectory == "/")
+            if (navigablePath?.CurrentDirectory == "/")
             {
                 stream.Send(ResponseCode.FileUnavailable, "Can't modify the root.");
                 return;
