@@ -83,13 +83,15 @@ namespace DearFTP.Tests
 
             // Without a guest, an unknown name is refused.
             var port = ProgramRun.FreePort();
-            using var run = ProgramRun.Serve(Directory.CreateTempSubdirectory("dearftp").FullName, ProgramRun.Config(port, "", "[]"));
+            var folder = Directory.CreateTempSubdirectory("dearftp").FullName;
+            using var run = ProgramRun.Serve(folder, ProgramRun.Config(port, "", "[]"));
             using (var ftp = new FtpClient(port))
             {
                 Assert.Equal("430 Invalid username.", ftp.Send("USER nobody"));
                 Assert.Null(ftp.Reply());
             }
             Assert.Equal(0, run.Stop());
+            Directory.Delete(folder, true);
         }
 
         [Fact]

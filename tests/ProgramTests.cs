@@ -54,6 +54,7 @@ namespace DearFTP.Tests
             using (var run = ProgramRun.Serve(folder, ProgramRun.Config(port, "", "[]", logFile: true)))
                 Assert.Equal(0, run.Stop());
             Assert.Equal($"DearFTP started\n\nListening on: 0.0.0.0:{port}\n", File.ReadAllText(Path.Combine(folder, "server.log")));
+            Directory.Delete(folder, true);
         }
     }
 }
