@@ -9,6 +9,8 @@ namespace DearFTP
         public bool WriteToFile { get; private set; }
         public string FilePath { get; private set; }
 
+        private readonly object _fileLock = new object();
+
         public Logger(Configuration configuration)
         {
             WriteToFile = configuration.Server.LogFileEnabled;
@@ -47,7 +49,9 @@ namespace DearFTP
 
         private void LogToFile(string content)
         {
-            File.AppendAllText(FilePath, content + "\n");
+            // Sessions log on several threads, and the file takes one writer at a time.
+            lock (_fileLock)
+                File.AppendAllText(FilePath, content + "\n");
         }
     }
 }

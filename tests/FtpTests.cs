@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using DearFTP.Utils;
 using Xunit;
 
@@ -20,10 +21,11 @@ namespace DearFTP.Tests
 
         public ServerFixture()
         {
-            foreach (var folder in new[] { "music/sub", "docs/keep", "hidden" })
+            foreach (var folder in new[] { "music/sub", "music/two words", "docs/keep", "hidden" })
                 Directory.CreateDirectory(Path.Combine(Root, folder));
             File.WriteAllBytes(Path.Combine(Root, "music/song.bin"), Song);
             File.WriteAllText(Path.Combine(Root, "music/sub/inner.txt"), "inner");
+            File.WriteAllText(Path.Combine(Root, "music/two words/spaced.txt"), "spaced");
             File.WriteAllText(Path.Combine(Root, "docs/a.txt"), "hello docs");
 
             Server = ProgramRun.Serve(Root, ProgramRun.Config(Port, "guest",
@@ -106,6 +108,9 @@ namespace DearFTP.Tests
             Assert.StartsWith("250", ftp.Send("CWD .."));
             Assert.StartsWith("550", ftp.Send("CWD nosuch"));
             Assert.StartsWith("257 \"/music\"", ftp.Send("PWD"));
+            // A failed move through the root keeps the share it started from.
+            Assert.StartsWith("550", ftp.Send("CWD ../nosuch"));
+            Assert.StartsWith("250", ftp.Send("CWD sub"));
             Assert.StartsWith("250", ftp.Send("CWD /docs/keep"));
             Assert.StartsWith("250", ftp.Send("CDUP"));
             Assert.StartsWith("257 \"/docs\"", ftp.Send("PWD"));
@@ -134,6 +139,9 @@ namespace DearFTP.Tests
 
             ftp.Pasv();
             Assert.Matches(@"(?m)^-rw-r--r-- 1 DearFTP DearFTP          10K .{13}song\.bin\r$", Encoding.UTF8.GetString(ftp.Download("NLST -h").Data));
+
+            ftp.Pasv();
+            Assert.Equal(new[] { ".", "..", "spaced.txt" }, Names(ftp.Download("LIST -h two words").Data));
         }
 
         [Fact]
@@ -229,6 +237,9 @@ namespace DearFTP.Tests
             // "/song.bin" is looked up at the root, which holds only shares.
             ftp.Send("CWD /music");
             Assert.StartsWith("550", ftp.Send("SIZE /song.bin"));
+            // Neither a missing folder nor ".." falls back on the current folder or leaves it.
+            Assert.StartsWith("550", ftp.Send("SIZE nosuch/song.bin"));
+            Assert.StartsWith("550", ftp.Send("SIZE .."));
 
             var stamp = At("music/stamp.txt");
             File.WriteAllText(stamp, "stamp");
@@ -247,6 +258,11 @@ namespace DearFTP.Tests
             Assert.Matches(@"^214-Commands:\n( [A-Z]{3,4}\n){42}214 End$", ftp.Send("HELP SITE"));
             Assert.StartsWith("504", ftp.Send("HELP LIST"));
             Assert.Equal("215 UNIX Type: L8", ftp.Send("SYST"));
+            // A command may come in two parts, and two commands in one part.
+            ftp.Write("SY");
+            Thread.Sleep(200);
+            Assert.Equal("215 UNIX Type: L8", ftp.Send("ST\r\nTYPE I"));
+            Assert.StartsWith("200", ftp.Reply());
             Assert.StartsWith("200", ftp.Send("TYPE I"));
             Assert.StartsWith("200", ftp.Send("CLNT tests"));
             Assert.StartsWith("502", ftp.Send("SITE CHMOD 777 x"));

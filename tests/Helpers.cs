@@ -130,9 +130,11 @@ namespace DearFTP.Tests
             return reply;
         }
 
+        public void Write(string text) => _control.GetStream().Write(Encoding.UTF8.GetBytes(text));
+
         public string Send(string command)
         {
-            _control.GetStream().Write(Encoding.UTF8.GetBytes(command + "\r\n"));
+            Write(command + "\r\n");
             return Reply();
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using DearFTP.Utils;
 using Xunit;
 
 namespace DearFTP.Tests
@@ -18,6 +19,8 @@ namespace DearFTP.Tests
                 var hashes = run.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 Assert.StartsWith("810a83884b99bf99", hashes[0]);
                 Assert.Equal(new[] { "secret", "other" }.Select(x => Convert.ToHexStringLower(SHA512.HashData(Encoding.UTF8.GetBytes("DearFTP" + x)))), hashes);
+                // Sessions hash the passwords they are sent on several threads at once.
+                Assert.All(ParallelEnumerable.Range(0, 2000).Select(_ => PasswordHash.GetHash("secret")).ToArray(), x => Assert.Equal(hashes[0], x));
             }
 
             using (var run = new ProgramRun(Path.GetTempPath(), "hash"))

@@ -47,7 +47,8 @@ namespace DearFTP.Configurations
             foreach (var share in Shares)
             {
                 // The share name is the last part of its path, for example "/srv/music" gives
-                // "music".
+                // "music", and so does "/srv/music/".
+                share.Path = Path.TrimEndingDirectorySeparator(share.Path);
                 share.Name = Path.GetFileName(share.Path);
 
                 // Stops at the first missing folder and reports only that share.

@@ -11,6 +11,9 @@ namespace DearFTP.Connection
 
         public NetworkStream NetworkStream { get; }
 
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+        private string _received = "";
+
         public FtpStream(NetworkStream networkStream)
         {
             NetworkStream = networkStream;
@@ -20,21 +23,26 @@ namespace DearFTP.Connection
         {
             byte[] buffer = new byte[BUFFER_SIZE];
 
-            var result = NetworkStream.Read(buffer, 0, buffer.Length);
-
-            if (result == 0)
+            // A command line may come in several reads, and one read may hold several lines, so
+            // what follows the first line is kept for the next call.
+            while (!_received.Contains("\r\n"))
             {
-                return ("END", "");
+                var result = NetworkStream.Read(buffer, 0, buffer.Length);
+
+                if (result == 0)
+                {
+                    return ("END", "");
+                }
+
+                var chars = new char[_decoder.GetCharCount(buffer, 0, result)];
+                _decoder.GetChars(buffer, 0, result, chars, 0);
+                _received += new string(chars);
             }
 
-            var data = Encoding.UTF8.GetString(buffer, 0, result);
+            var data = _received.Remove(_received.IndexOf("\r\n"));
+            _received = _received.Substring(data.Length + 2);
 
-            if (!data.EndsWith("\r\n"))
-            {
-                throw new Exception("Ftp packet is in wrong format");
-            }
-
-            var split = data.Remove(data.Length - 2).Split(' ');
+            var split = data.Split(' ');
             var command = split[0];
             var argument = string.Join(' ', split.Skip(1));
 

@@ -64,7 +64,7 @@ namespace DearFTP.Connection
         {
             var fullPath = Path.Combine(CurrentWorkingDirectory, path);
 
-            var split = CurrentWorkingDirectory.Substring(1).Split('/');
+            var split = fullPath.Substring(1).Split('/');
             if (split.Length == 0)
             {
                 return null;

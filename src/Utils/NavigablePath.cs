@@ -33,7 +33,7 @@ namespace DearFTP.Utils
         public string GetFilePath(string fileName)
         {
             var result = Path.Combine(GetRealPath(), fileName);
-            if (File.Exists(result))
+            if (File.Exists(result) && IsInRealPath(result))
             {
                 return result;
             }
@@ -55,7 +55,7 @@ namespace DearFTP.Utils
         public string GetDirectoryPath(string directoryName)
         {
             var result = Path.Combine(GetRealPath(), directoryName);
-            if (Directory.Exists(result))
+            if (Directory.Exists(result) && IsInRealPath(result))
             {
                 return result;
             }
@@ -82,7 +82,10 @@ namespace DearFTP.Utils
             if (fullPath.Length > 1)
             {
                 var pathDirectories = string.Join('/', fullPath.SkipLast(1)) + "/";
-                realPath.NavigateTo(pathDirectories);
+                if (!realPath.NavigateTo(pathDirectories))
+                {
+                    return (null, null, false);
+                }
             }
 
             var fileName = fullPath.Last();
@@ -128,7 +131,8 @@ namespace DearFTP.Utils
                 return (realPath, null);
             }
 
-            return (realPath, Path.Combine(realPath.GetRealPath(), fileName));
+            var newPath = Path.Combine(realPath.GetRealPath(), fileName);
+            return (realPath, realPath.IsInRealPath(newPath) ? newPath : null);
         }
 
         public IEnumerable<string> GetDirectories()
@@ -177,6 +181,7 @@ namespace DearFTP.Utils
         public bool NavigateTo(string path)
         {
             var backup = new Stack<string>(_path.Reverse());
+            var backupShare = CurrentShare;
             var paths = new Queue<string>(path.Split('/'));
             if (path.StartsWith("/"))
             {
@@ -190,6 +195,7 @@ namespace DearFTP.Utils
                 return true;
             }
             _path = backup;
+            CurrentShare = backupShare;
 
             return false;
         }
@@ -236,6 +242,13 @@ namespace DearFTP.Utils
             }
 
             return false;
+        }
+
+        // A name such as "..", "..\x" or "C:\x" would lead out of the folder it is looked up in.
+        private bool IsInRealPath(string path)
+        {
+            var relative = Path.GetRelativePath(GetRealPath(), path);
+            return relative != ".." && !relative.StartsWith(".." + Path.DirectorySeparatorChar) && !Path.IsPathRooted(relative);
         }
 
         private string GetRealPath()

@@ -14,7 +14,9 @@ namespace DearFTP.Utils
         public static string GetHash(string password)
         {
             var bytes = Encoding.UTF8.GetBytes(_salt + password);
-            return string.Join("", _hasher.ComputeHash(bytes).Select(x => x.ToString("X2"))).ToLower();
+            // Sessions log in on several threads, and a hash object is not thread-safe.
+            lock (_hasher)
+                return string.Join("", _hasher.ComputeHash(bytes).Select(x => x.ToString("X2"))).ToLower();
         }
     }
 }

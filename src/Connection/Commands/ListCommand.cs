@@ -41,13 +41,13 @@ namespace DearFTP.Connection.Commands
             // Extract the directory path and the options
             string specifiedDirectory = null;
             var humanReadable = false;
-            // Any dash option containing an h switches on human-readable sizes; the last
-            // non-option word is taken as the directory.
+            // Any dash option containing an h switches on human-readable sizes; the other words,
+            // joined by their spaces, are the directory.
             foreach (var arg in argument.Split(' '))
                 if (arg.StartsWith('-') && arg.ToLower().Contains('h'))
                     humanReadable = true;
                 else if (!arg.StartsWith('-'))
-                    specifiedDirectory = arg;
+                    specifiedDirectory = specifiedDirectory == null ? arg : specifiedDirectory + " " + arg;
 
             // Generate the content of the requested directory and send it
             SendList(session, specifiedDirectory ?? ".", humanReadable);

@@ -39,9 +39,14 @@ namespace DearFTP.Connection.Commands
 
             // The preliminary reply goes out before any bytes so the client is ready to read.
             stream.Send(ResponseCode.FileStatusOK, $"File coming.");
-            SendFile(dataConnection.Stream, path);
-
-            dataConnection.Close();
+            try
+            {
+                SendFile(dataConnection.Stream, path);
+            }
+            finally
+            {
+                dataConnection.Close();
+            }
 
             stream.Send(ResponseCode.CloseDataConnection, "File sent.");
         }

@@ -43,10 +43,15 @@ namespace DearFTP.Connection.Commands
 
             // The client starts sending only after this reply, so it must precede ReceiveFile.
             stream.Send(ResponseCode.FileStatusOK, $"Waiting file.");
-            ReceiveFile(dataConnection.Stream, path);
-
-            // Closing after the upload completes ends the transfer before the final reply.
-            dataConnection.Close();
+            try
+            {
+                ReceiveFile(dataConnection.Stream, path);
+            }
+            finally
+            {
+                // Closing after the upload completes ends the transfer before the final reply.
+                dataConnection.Close();
+            }
 
             stream.Send(ResponseCode.CloseDataConnection, "File received.");
         }
