@@ -43,11 +43,11 @@ namespace DearFTP.Utils
 
         public string GetFilePath(string path, string fileName)
         {
-            var realPath = new NavigablePath(this);
+            var navigablePath = new NavigablePath(this);
 
-            if (realPath.NavigateTo(path))
+            if (navigablePath.NavigateTo(path))
             {
-                return realPath.GetFilePath(fileName);
+                return navigablePath.GetFilePath(fileName);
             }
             return null;
         }
@@ -65,46 +65,46 @@ namespace DearFTP.Utils
 
         public string GetDirectoryPath(string path, string directoryName)
         {
-            var realPath = new NavigablePath(this);
+            var navigablePath = new NavigablePath(this);
 
-            if (realPath.NavigateTo(path))
+            if (navigablePath.NavigateTo(path))
             {
-                return realPath.GetDirectoryPath(directoryName);
+                return navigablePath.GetDirectoryPath(directoryName);
             }
             return null;
         }
 
         public (NavigablePath Path, string FilePath, bool IsDirectory) GetSystemFilePath(string path)
         {
-            var realPath = new NavigablePath(this);
-            var fullPath = path.Split('/');
+            var navigablePath = new NavigablePath(this);
+            var parts = path.Split('/');
 
-            if (fullPath.Length > 1)
+            if (parts.Length > 1)
             {
-                var pathDirectories = string.Join('/', fullPath.SkipLast(1)) + "/";
-                if (!realPath.NavigateTo(pathDirectories))
+                var pathDirectories = string.Join('/', parts.SkipLast(1)) + "/";
+                if (!navigablePath.NavigateTo(pathDirectories))
                 {
                     return (null, null, false);
                 }
             }
 
-            var fileName = fullPath.Last();
+            var fileName = parts.Last();
 
-            if (realPath._path.Count < 1)
+            if (navigablePath._path.Count < 1)
             {
-                return (realPath, null, false);
+                return (navigablePath, null, false);
             }
 
-            var directory = realPath.GetDirectoryPath(fileName);
+            var directory = navigablePath.GetDirectoryPath(fileName);
             if (directory != null)
             {
-                return (realPath, directory, true);
+                return (navigablePath, directory, true);
             }
 
-            var file = realPath.GetFilePath(fileName);
+            var file = navigablePath.GetFilePath(fileName);
             if (file != null)
             {
-                return (realPath, file, false);
+                return (navigablePath, file, false);
             }
 
             return (null, null, false);
@@ -112,27 +112,27 @@ namespace DearFTP.Utils
 
         public (NavigablePath Path, string FilePath) GetNewSystemFilePath(string path)
         {
-            var realPath = new NavigablePath(this);
-            var fullPath = path.Split('/');
+            var navigablePath = new NavigablePath(this);
+            var parts = path.Split('/');
 
-            if (fullPath.Length > 1)
+            if (parts.Length > 1)
             {
-                var pathDirectories = string.Join('/', fullPath.SkipLast(1)) + "/";
-                if (!realPath.NavigateTo(pathDirectories))
+                var pathDirectories = string.Join('/', parts.SkipLast(1)) + "/";
+                if (!navigablePath.NavigateTo(pathDirectories))
                 {
                     return (null, null);
                 }
             }
 
-            var fileName = fullPath.Last();
+            var fileName = parts.Last();
 
-            if (realPath._path.Count < 1)
+            if (navigablePath._path.Count < 1)
             {
-                return (realPath, null);
+                return (navigablePath, null);
             }
 
-            var newPath = Path.Combine(realPath.GetRealPath(), fileName);
-            return (realPath, realPath.IsInRealPath(newPath) ? newPath : null);
+            var newPath = Path.Combine(navigablePath.GetRealPath(), fileName);
+            return (navigablePath, navigablePath.IsInRealPath(newPath) ? newPath : null);
         }
 
         public IEnumerable<string> GetDirectories()
@@ -147,11 +147,11 @@ namespace DearFTP.Utils
 
         public IEnumerable<string> GetDirectories(string path)
         {
-            var realPath = new NavigablePath(this);
+            var navigablePath = new NavigablePath(this);
 
-            if (realPath.NavigateTo(path))
+            if (navigablePath.NavigateTo(path))
             {
-                return realPath.GetDirectories();
+                return navigablePath.GetDirectories();
             }
 
             return Enumerable.Empty<string>();
@@ -169,10 +169,10 @@ namespace DearFTP.Utils
 
         public IEnumerable<string> GetFiles(string path)
         {
-            var realPath = new NavigablePath(this);
-            if (realPath.NavigateTo(path))
+            var navigablePath = new NavigablePath(this);
+            if (navigablePath.NavigateTo(path))
             {
-                return realPath.GetFiles();
+                return navigablePath.GetFiles();
             }
 
             return Enumerable.Empty<string>();

@@ -57,7 +57,7 @@ namespace DearFTP.Connection.Commands
 
         private void ModifyTime(Session session, FtpStream stream, DateTime date, string path)
         {
-            var (filePath, fullPath, isFolder) = session.NavigablePath.GetSystemFilePath(path);
+            var (navigablePath, fullPath, isFolder) = session.NavigablePath.GetSystemFilePath(path);
 
             if (fullPath == null)
             {
@@ -65,7 +65,7 @@ namespace DearFTP.Connection.Commands
                 return;
             }
 
-            if (!session.WritablesShares.Contains(filePath.CurrentShare))
+            if (!session.WritablesShares.Contains(navigablePath.CurrentShare))
             {
                 stream.Send(ResponseCode.FileUnavailable, "You don't have write access to this file.");
                 return;

@@ -66,7 +66,7 @@ namespace DearFTP.Connection.Commands
             var stream = new FtpStream(session.DataConnection.Stream);
 
             // List files per chunk
-            var lineStack = new StringBuilder(BufferSize);
+            var chunk = new StringBuilder(BufferSize);
             while (files.Count > 0)
             {
                 var line = files.Pop();
@@ -74,21 +74,21 @@ namespace DearFTP.Connection.Commands
                 // A line that would push the chunk to BufferSize is put back and retried after the
                 // chunk is flushed. A single line of BufferSize characters or more never fits,
                 // even in an empty chunk, so it is pushed and popped forever.
-                if (lineStack.Length + line.Length < BufferSize)
+                if (chunk.Length + line.Length < BufferSize)
                 {
-                    lineStack.Append(line);
+                    chunk.Append(line);
                 }
                 else
                 {
                     files.Push(line);
 
-                    stream.Send(lineStack.ToString(), false);
-                    lineStack = new StringBuilder(BufferSize);
+                    stream.Send(chunk.ToString(), false);
+                    chunk = new StringBuilder(BufferSize);
                 }
             }
 
-            if (lineStack.Length > 0)
-                stream.Send(lineStack.ToString(), false);
+            if (chunk.Length > 0)
+                stream.Send(chunk.ToString(), false);
         }
 
         private IEnumerable<string> GenerateFilesInfo(Session session, string path, bool humanReadable)
