@@ -46,7 +46,7 @@ namespace DearFTP
 
         private void TcpLoop()
         {
-            _listener = new TcpListener(IPAddress.Any, (int) Configuration.Server.Port);
+            _listener = new TcpListener(IPAddress.Any, Configuration.Server.Port);
             _listener.Start(5);
 
             Logger.Log($"Listening on: {_listener.LocalEndpoint}");

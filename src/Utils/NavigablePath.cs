@@ -228,8 +228,7 @@ namespace DearFTP.Utils
             }
 
             // normal directory
-            var contains = GetDirectories().Select(x => Path.GetFileName(x)).Contains(directory);
-            if (contains)
+            if (GetDirectories().Select(x => Path.GetFileName(x)).Contains(directory))
             {
                 if (_path.Count == 0)
                 {

@@ -40,11 +40,9 @@ namespace DearFTP.Connection.Commands
             var info = isDir ? (FileSystemInfo)new DirectoryInfo(path) : new FileInfo(path);
             var writeable = session.WritablesShares.Contains(navigablePath.CurrentShare);
 
-            var lines = GenerateInfo(info, writeable);
-
             // The fact line is sent as extra content of the single reply, not over the data
             // connection.
-            stream.Send(ResponseCode.FileActionOK, "Listing.", new[] { lines });
+            stream.Send(ResponseCode.FileActionOK, "Listing.", new[] { GenerateInfo(info, writeable) });
         }
 
         private void ListMultipleObject(Session session, FtpStream stream, string argument)

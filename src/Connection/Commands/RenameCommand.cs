@@ -34,7 +34,7 @@ namespace DearFTP.Connection.Commands
                 return;
             }
 
-            stream.Send(ResponseCode.PendingFurtherInformation, $"Waiting destination.");
+            stream.Send(ResponseCode.PendingFurtherInformation, "Waiting destination.");
             // Blocks on the control connection for the next command, which must be RNTO.
             var (command, filePath) = stream.Receive();
 

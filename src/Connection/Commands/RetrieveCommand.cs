@@ -38,7 +38,7 @@ namespace DearFTP.Connection.Commands
             }
 
             // The preliminary reply goes out before any bytes so the client is ready to read.
-            stream.Send(ResponseCode.FileStatusOK, $"File coming.");
+            stream.Send(ResponseCode.FileStatusOK, "File coming.");
             try
             {
                 SendFile(dataConnection.Stream, path);

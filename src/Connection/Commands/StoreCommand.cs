@@ -42,7 +42,7 @@ namespace DearFTP.Connection.Commands
             }
 
             // The client starts sending only after this reply, so it must precede ReceiveFile.
-            stream.Send(ResponseCode.FileStatusOK, $"Waiting file.");
+            stream.Send(ResponseCode.FileStatusOK, "Waiting file.");
             try
             {
                 ReceiveFile(dataConnection.Stream, path);

@@ -35,8 +35,7 @@ namespace DearFTP.Connection.Commands
                 var response = stream.Receive();
 
                 // The stored password is a hash, so the received text is hashed before comparing.
-                // Item2 is taken as the argument of the reply.
-                if (user.Password != Utils.PasswordHash.GetHash(response.Item2))
+                if (user.Password != Utils.PasswordHash.GetHash(response.Argument))
                 {
                     stream.Send(ResponseCode.InvalidCreditentials, "Invalid password.");
                     session.Stop();
