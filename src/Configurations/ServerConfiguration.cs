@@ -4,7 +4,7 @@ namespace DearFTP.Configurations
     {
         public ushort Port { get; set; } = 21;
         /// <summary>
-        /// Greeting text; its sending is not shown here.
+        /// Greeting text sent to each client when it connects.
         /// </summary>
         public string MOTD { get; set; } = "DearFTP v0.1";
         public string LoginMessage { get; set; } = "Logged in as %user%";

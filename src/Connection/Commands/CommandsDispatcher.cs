@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DearFTP;
 
 namespace DearFTP.Connection.Commands
 {
